@@ -326,8 +326,8 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                 file.Directory.Create();
             }
 
-            //Open output stream if filePath is static and not buffering
-            if(isFilePathStatic && !IsBufferingEnabled)
+            //Open output stream if filePath is static, not buffering and not closed between writes
+            if(isFilePathStatic && !IsBufferingEnabled && !isFileClosingEnabled)
                 streamWriter = new StreamWriter(filePath, true, m_encoding, 4096);
         }
 
@@ -441,10 +441,9 @@ namespace BrileTor.SystemFramework.Logging.Loggers
 
                     if (isArchivingEnabled) {
                         // The flush happens first so that file.Length reflects what was just
-                        // written.
+                        // written; FileInfo caches its properties, so it is refreshed.
                         streamWriter.Flush();
-                        // FileInfo caches its properties after first access, so Length here may
-                        // not reflect the latest size without a Refresh.
+                        file.Refresh();
                         if (file.Length > maximumFileSize) {
                             //close old stream
                             try {
@@ -459,6 +458,8 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                             try {
                                 file.MoveTo(archiveFile);
                             } catch { }
+                            // MoveTo points file at the archive; it goes on describing the log.
+                            file = new FileInfo(filePath);
 
                             //open new stream
                             streamWriter = new StreamWriter(filePath, true, m_encoding, 4096);

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using BrileTor.SystemFramework.Data;
 
 namespace BrileTor.SystemFramework.Logging.Common.Pattern {
 	/// <summary>

@@ -57,7 +57,7 @@ namespace BrileTor.SystemFramework.Logging.Common.Pattern.Patterns
 				{					
 					case TokenType.Text:
 						if(t.Text.IndexOf(BACKSLASH_CHAR) >= 0 ||
-							t.Text.IndexOf(FORWARD_SLASH_CHAR) > 0)
+							t.Text.IndexOf(FORWARD_SLASH_CHAR) >= 0)
 						{
 							isDirectoryPath = true;
 						}
