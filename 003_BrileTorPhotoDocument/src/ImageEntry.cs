@@ -68,11 +68,10 @@ namespace BrileTor.PhotoDocument
 
             if (mediaType == MediaType.Photo)
             {
-                FileStream iStream = File.OpenRead(file);
-                // The stream is opened with validation off, so the header, size and properties can
-                // be read without decoding all the pixel data. The stream must stay open until the
-                // image is disposed, which is why it is closed only at the end of this branch.
-                Image newImage = Image.FromStream(iStream, false, false);
+                // The image is loaded from the file by name: GDI+ under Mono reads the EXIF
+                // properties only from a file it opens itself, not from a stream. The file stays
+                // open until the image is disposed at the end of this branch.
+                Image newImage = Image.FromFile(file);
 
                 this.pixelFormat = newImage.PixelFormat;
                 _tag.PhotoSize = newImage.Size;
@@ -152,10 +151,9 @@ namespace BrileTor.PhotoDocument
                 _tag.FileSize = ((float)info.Length) / 1024;
                 _tag.ModifiedDate = _tag.FileDate;
 
-                iStream.Close();
                 newImage.Dispose();
             }
-            else if (mediaType == MediaType.Music)
+            else if (mediaType == MediaType.Audio)
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 // The music icon comes from an embedded resource in this assembly and is scaled to
@@ -190,7 +188,7 @@ namespace BrileTor.PhotoDocument
 
                 newImage.Dispose();
             }
-            else if (mediaType == MediaType.Movie)
+            else if (mediaType == MediaType.Video)
             {
                 // For a movie, the grabbed frame is copied unscaled at full frame size, so the
                 // thumbnail here is not limited to 180 pixels.
@@ -225,8 +223,7 @@ namespace BrileTor.PhotoDocument
 
         /// <summary>
         /// Same as the single-argument constructor, except the music icon is fitted to
-        /// thumbNailSize. Photos still use the fixed 180 preview size, and the music resource name
-        /// is looked up without the namespace prefix.
+        /// thumbNailSize. Photos still use the fixed 180 preview size.
         /// </summary>
         public ImageEntry(string file, Size thumbNailSize)
         {
@@ -237,8 +234,7 @@ namespace BrileTor.PhotoDocument
 
             if (mediaType == MediaType.Photo)
             {
-                FileStream iStream = File.OpenRead(file);
-                Image newImage = Image.FromStream(iStream, false, false);
+                Image newImage = Image.FromFile(file);
 
                 this.pixelFormat = newImage.PixelFormat;
                 _tag.PhotoSize = newImage.Size;
@@ -305,13 +301,12 @@ namespace BrileTor.PhotoDocument
                 _tag.FileSize = ((float)info.Length) / 1024;
                 _tag.ModifiedDate = _tag.FileDate;
 
-                iStream.Close();
                 newImage.Dispose();
             }
-            else if (mediaType == MediaType.Music)
+            else if (mediaType == MediaType.Audio)
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
-                Image newImage = Image.FromStream(myAssembly.GetManifestResourceStream("PhotoBrowser.music.ico"));
+                Image newImage = Image.FromStream(myAssembly.GetManifestResourceStream("BrileTor.PhotoBrowser.music.ico"));
 
                 //no exif until we get a decent mp3 library
                 _tag.FileDate = info.CreationTime;
@@ -341,7 +336,7 @@ namespace BrileTor.PhotoDocument
 
                 newImage.Dispose();
             }
-            else if (mediaType == MediaType.Movie)
+            else if (mediaType == MediaType.Video)
             {
                 ImageGrabber newGrabber = new ImageGrabber(file);
 

@@ -268,7 +268,7 @@ namespace BrileTor.PhotoDialog
 			{
 				ImageEntry entry = new ImageEntry( fileName );
 
-				if (entry.Tag.MediaType == MediaType.Image)
+				if (entry.Tag.MediaType == MediaType.Photo)
 				{
 					GenerateProperty(entry);
 				}
