@@ -1464,7 +1464,7 @@ namespace BrileTor.PhotoDialog
 			{
 				menuItemSortByFileDate.Checked = true;
                 xpButtonSortBy.Text         = "  Date";
-                _sortedBy                  = SortedBy.FileDate;
+                _sortedBy                  = SortedBy.Filedate;
 			}
 			else if (mi == menuItemSortByFilename)
 			{
@@ -1476,7 +1476,7 @@ namespace BrileTor.PhotoDialog
 			{
 				menuItemSortByFileSize.Checked = true;
                 xpButtonSortBy.Text        = "  File size";
-				_sortedBy = SortedBy.FileSize;
+				_sortedBy = SortedBy.Filesize;
 			}	
 			
 			photoDoc.Sort(_sortedBy, true);
