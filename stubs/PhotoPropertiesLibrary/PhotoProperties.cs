@@ -120,7 +120,7 @@ namespace JSG.PhotoPropertiesLibrary
 		}
 
 		/// <summary>
-		/// Writes the last analysis to <em>stream</em>.
+		/// Writes the last analysis to <em>stream</em>, and closes it.
 		/// </summary>
 		public void WriteXml(Stream stream, ResultOptions options)
 		{
@@ -152,7 +152,7 @@ namespace JSG.PhotoPropertiesLibrary
 				}
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
-				writer.Flush();
+				writer.Close();
 			}
 		}
 
