@@ -19,10 +19,10 @@ namespace BrileTor.ApplicationFramework.DialogBoxes {
 
       // An empty path is returned as is, so callers get an empty string when nothing was chosen.
       if ( directoryPath.Length > 0 ) {
-        // Appends a trailing backslash only when missing, so "C:\Data" becomes "C:\Data\" while a
+        // Appends a trailing separator only when missing, so "C:\Data" becomes "C:\Data\" while a
         // drive root like "C:\" stays unchanged.
-        if ( directoryPath.Substring( directoryPath.Length - 1, 1 ) != @"\" ) {
-          directoryPath += @"\";
+        if ( directoryPath.Substring( directoryPath.Length - 1, 1 ) != System.IO.Path.DirectorySeparatorChar.ToString() ) {
+          directoryPath += System.IO.Path.DirectorySeparatorChar;
         }
       }
 

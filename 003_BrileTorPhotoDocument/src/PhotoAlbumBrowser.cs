@@ -286,6 +286,7 @@ namespace BrileTor.PhotoDocument
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			e.Graphics.Clear(BackColor);
+			base.OnPaint(e);
 			if (m_album == null)
 				return;
 

@@ -98,6 +98,39 @@ namespace BrileTor.Tests.PhotoBrowser
             Pump(() => Get<Button>("xpButtonCancel").Text == "Help", 60);
         }
 
+        /// <summary>
+        /// Runs <em>action</em>, and answers with <em>answer</em> the first form of type T that
+        /// opens meanwhile, such as a dialog it shows.
+        /// </summary>
+        public static T Answer<T>(Action action, Action<T> answer) where T : Form
+        {
+            return Answer<T>(action, answer, form => true);
+        }
+
+        public static T Answer<T>(Action action, Action<T> answer, Func<T, bool> which) where T : Form
+        {
+            T found = null;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (open is T && open.Visible && found == null && which((T) open))
+                    {
+                        found = (T) open;
+                        timer.Stop();
+                        answer(found);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            action();
+            timer.Dispose();
+            return found;
+        }
+
         public void Dispose()
         {
             Form.Close();

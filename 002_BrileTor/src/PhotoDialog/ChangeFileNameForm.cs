@@ -231,13 +231,13 @@ namespace BrileTor.PhotoDialog
                 
 			// A root directory such as C:\ already ends with a separator, so a second one is added
 			// only when it is missing.
-			if (directory.EndsWith("\\"))
+			if (directory.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			{
 				_fileName = directory + textBoxNewFilename.Text + labelExtension.Text;
 			}
 			else
 			{
-				_fileName = directory + "\\" + textBoxNewFilename.Text + labelExtension.Text ;
+				_fileName = directory + Path.DirectorySeparatorChar + textBoxNewFilename.Text + labelExtension.Text ;
 			}
 
 			labelFullName.Text = _fileName;
@@ -262,6 +262,7 @@ namespace BrileTor.PhotoDialog
 			// existing name.
 			File.Move( entry.Tag.FileName, _fileName );
 			entry.Tag.FileName = _fileName;
+			entry.Tag.Name = Path.GetFileName( _fileName );
 		}
 
 		#endregion // Methods

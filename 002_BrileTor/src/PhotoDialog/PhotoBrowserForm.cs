@@ -1614,6 +1614,10 @@ namespace BrileTor.PhotoDialog
 				ChangeFileNameForm  file = new ChangeFileNameForm(photoPreview.SelectedItems[0]);
 				file.ShowDialog();
 			}
+			else if(mi == menuItemBrowserRotate)
+			{
+				xpButtonRotate_Click(sender, e);
+			}
 			else if(mi == menuItemBrowserRefresh)
 			{
 				photoPreview.Invalidate(true);
@@ -1995,7 +1999,7 @@ namespace BrileTor.PhotoDialog
                 //
                 // Temporary directory for wallpaper
                 //
-                String dir = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath,"Data\\Wall Papers");
+                String dir = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, System.IO.Path.Combine("Data", "Wall Papers"));
                 if(!System.IO.Directory.Exists(dir)) System.IO.Directory.CreateDirectory(dir);
 
                 //
