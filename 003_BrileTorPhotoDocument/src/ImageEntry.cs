@@ -216,6 +216,7 @@ namespace BrileTor.PhotoDocument
                 _tag.FileName = file;
                 _tag.OriginalFileName = file;
                 _tag.FileSize = ((float)info.Length) / 1024;
+                _tag.ModifiedDate = (DateTime)_tag.FileDate;
 
                 newGrabber.Dispose();
             }

@@ -66,6 +66,7 @@ namespace BrileTor.Tests.PhotoDocument
 
             Assert.Equal(MediaType.Video, movieEntry.Tag.MediaType);
             Assert.Equal(new Size(96, 64), movieEntry.Preview.Size);
+            Assert.Equal(movieEntry.Tag.FileDate, movieEntry.Tag.ModifiedDate);
             Assert.Equal(MediaType.Audio, soundEntry.Tag.MediaType);
             Assert.Equal(new Size(180, 180), soundEntry.Preview.Size);
             Assert.Equal(new Size(40, 40), new ImageEntry(sound, new Size(40, 60)).Preview.Size);

@@ -40,14 +40,18 @@ namespace BrileTor.Tests.SystemFramework
             Assert.Matches(new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}\S*  \[E\]  Search_Failed - Error \r"), text);
         }
 
-        [Fact]
-        public void FilePastTheMaximumSizeIsMovedToTheArchive()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FilePastTheMaximumSizeIsMovedToTheArchive(bool buffered)
         {
             string path = Path.Combine(dir, "big.log");
             string archive = Path.Combine(dir, "archive");
             FileLogger logger = new FileLogger(path);
-            logger.IsBufferingEnabled = false;
-            logger.IsFileClosingEnabled = true;
+            if (!buffered) {
+                logger.IsBufferingEnabled = false;
+                logger.IsFileClosingEnabled = true;
+            }
             logger.IsArchivingEnabled = true;
             logger.ArchiveDirectoryPath = archive;
             logger.MaximumFileSize = 5120;

@@ -525,14 +525,16 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                 return;
 
             if (isFilePathStatic) {
-                // In static mode, a batch opens the file once, writes every event, and closes it.
-                // No archive check runs on this path.
+                // In static mode, a batch opens the file once, writes every event, closes it,
+                // and then runs the archive check.
                 StreamWriter staticStream = new StreamWriter(filePath, true, m_encoding, 8192);
 
                 for (int i = 0; i < length; ++i)
                     staticStream.Write(m_eventFormatter.Format(events[i]));
 
                 staticStream.Close();
+                if (isArchivingEnabled)
+                    ArchiveFile(filePath);
                 return;
             }
 
