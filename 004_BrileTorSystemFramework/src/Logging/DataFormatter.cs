@@ -107,30 +107,6 @@ namespace BrileTor.SystemFramework.Logging
 		#endregion
 
 		#region Protected Support Methods
-		/// <summary>
-		/// Gives <em>df</em> copies of this formatter's type formatters, and its format strings,
-		/// boolean values and sorting options.
-		/// </summary>
-		protected void CopySettingsTo(DataFormatter df)
-		{
-			foreach (TypeFormatter tf in TypeFormatters)
-			{
-				// Each type formatter is copied instead of shared, so changing the copy's
-				// formatters does not affect this instance.
-				df.AddTypeFormatter(tf.Copy());
-			}
-			df.m_dateTimeFormat = this.m_dateTimeFormat;
-			df.m_decimalFormat = this.m_decimalFormat;
-			df.m_doubleFormat = this.m_doubleFormat;
-			df.m_falseValue = this.m_falseValue;
-			df.m_floatFormat = this.m_floatFormat;
-			df.m_integerFormat = this.m_integerFormat;
-			df.m_isKeySortingEnabled = this.m_isKeySortingEnabled;
-			df.m_isListSortingEnabled = this.m_isListSortingEnabled;
-			df.m_longFormat = this.m_longFormat;
-			df.m_trueValue = this.m_trueValue;
-		}
-
 		protected object[] GetElements(IEnumerable enumerable)
 		{
 			ArrayList elements = new ArrayList();

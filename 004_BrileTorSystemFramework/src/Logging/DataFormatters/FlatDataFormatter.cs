@@ -35,7 +35,20 @@ namespace BrileTor.SystemFramework.Logging.DataFormatters
 		{
 			FlatDataFormatter df = new FlatDataFormatter();
 
-			CopySettingsTo(df);
+			foreach (TypeFormatter tf in TypeFormatters)
+			{
+				df.AddTypeFormatter(tf.Copy());
+			}
+			df.m_dateTimeFormat = this.m_dateTimeFormat;
+			df.m_decimalFormat = this.m_decimalFormat;
+			df.m_doubleFormat = this.m_doubleFormat;
+			df.m_falseValue = this.m_falseValue;
+			df.m_floatFormat = this.m_floatFormat;
+			df.m_integerFormat = this.m_integerFormat;
+			df.m_isKeySortingEnabled = this.m_isKeySortingEnabled;
+			df.m_isListSortingEnabled = this.m_isListSortingEnabled;
+			df.m_longFormat = this.m_longFormat;
+			df.m_trueValue = this.m_trueValue;
 			df.MaximumDepth = this.MaximumDepth;
 			df.prefix = this.prefix;
 

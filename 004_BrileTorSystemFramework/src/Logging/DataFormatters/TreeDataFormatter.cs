@@ -149,11 +149,26 @@ namespace BrileTor.SystemFramework.Logging.DataFormatters
         public override DataFormatter Copy()
         {
             // The new instance starts with the timestamp format from the constructor, which the
-            // copied m_dateTimeFormat then replaces.
+            // copied m_dateTimeFormat below then replaces.
             TreeDataFormatter df = new TreeDataFormatter();
 
-            CopySettingsTo(df);
+            foreach (TypeFormatter tf in TypeFormatters)
+            {
+                // Each type formatter is copied instead of shared, so changing the copy's
+                // formatters does not affect this instance.
+                df.AddTypeFormatter(tf.Copy());
+            }
+            df.m_dateTimeFormat = this.m_dateTimeFormat;
+            df.m_decimalFormat = this.m_decimalFormat;
+            df.m_doubleFormat = this.m_doubleFormat;
+            df.m_falseValue = this.m_falseValue;
+            df.m_floatFormat = this.m_floatFormat;
+            df.m_integerFormat = this.m_integerFormat;
+            df.m_isKeySortingEnabled = this.m_isKeySortingEnabled;
+            df.m_isListSortingEnabled = this.m_isListSortingEnabled;
             df.leftMarginWidth = this.leftMarginWidth;
+            df.m_longFormat = this.m_longFormat;
+            df.m_trueValue = this.m_trueValue;
             df.prefix = this.prefix;
             df.suffix = this.suffix;
 
