@@ -41,16 +41,17 @@ namespace BrileTor.Tests.SystemFramework
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void FilePastTheMaximumSizeIsMovedToTheArchive(bool buffered)
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        [InlineData(false, false)]
+        public void FilePastTheMaximumSizeIsMovedToTheArchive(bool buffered, bool closing)
         {
             string path = Path.Combine(dir, "big.log");
             string archive = Path.Combine(dir, "archive");
             FileLogger logger = new FileLogger(path);
             if (!buffered) {
                 logger.IsBufferingEnabled = false;
-                logger.IsFileClosingEnabled = true;
+                logger.IsFileClosingEnabled = closing;
             }
             logger.IsArchivingEnabled = true;
             logger.ArchiveDirectoryPath = archive;
@@ -66,23 +67,31 @@ namespace BrileTor.Tests.SystemFramework
             Assert.StartsWith("big.log.", Path.GetFileName(archived[0]));
             Assert.EndsWith(".txt", archived[0]);
             Assert.Contains("small", File.ReadAllText(archived[0]));
-            Assert.False(File.Exists(path));
+            // A logger that keeps its file open starts a new, empty one after the archive.
+            Assert.False(File.Exists(path) && File.ReadAllText(path).Length > 0);
         }
 
-        [Fact]
-        public void PathPatternWritesOneFilePerLevel()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PathPatternWritesOneFilePerLevel(bool buffered)
         {
             FileLogger logger = new FileLogger(Path.Combine(dir, "{ln}", "events.log"));
+            logger.IsBufferingEnabled = buffered;
             logger.Open();
             logger.Log(Level.Info, "first info");
             logger.Log(Level.Warning, "a warning");
             logger.Log(Level.Info, "second info");
+            logger.Close();
+            logger.Open();
+            logger.Log(Level.Info, "after reopening");
             logger.Close();
 
             string info = File.ReadAllText(Path.Combine(dir, "Info", "events.log"));
             string warning = File.ReadAllText(Path.Combine(dir, "Warning", "events.log"));
             Assert.Contains("first info", info);
             Assert.Contains("second info", info);
+            Assert.Contains("after reopening", info);
             Assert.DoesNotContain("warning", info);
             Assert.Contains("a warning", warning);
         }
@@ -123,6 +132,9 @@ namespace BrileTor.Tests.SystemFramework
             Assert.True(regex.Accepts(info));
             Assert.False(regex.Accepts(debug));
             Assert.False(regex.Accepts(new Event(Level.Info, null, null, null, null)));
+            RegularExpressionFilter caseless = new RegularExpressionFilter("DISK", RegexOptions.IgnoreCase);
+            caseless.RegularExpression = "FULL ON";
+            Assert.True(caseless.Accepts(info));
 
             CompositeFilter all = new CompositeFilter(level, regex);
             Assert.True(all.Accepts(info));
@@ -145,6 +157,21 @@ namespace BrileTor.Tests.SystemFramework
             string text = new TreeDataFormatter().Format(data).Replace("\r\n", "\n");
 
             Assert.Equal("<L>\n | \"top\"\n +-<M>\n    | (\"a\", <L>)\n    |        | \"x\"\n    |        + 1.5\n    + (\"b\", 2)", text);
+
+            text = new TreeDataFormatter().Format(new object[] { new object[] { "x", "y" } }).Replace("\r\n", "\n");
+            Assert.Equal("<L>\n +-<L>\n    | \"x\"\n    + \"y\"", text);
+        }
+
+        [Fact]
+        public void ContextPropertiesAreClearedWhateverTheirNumber()
+        {
+            Context context = Context.CurrentContext;
+            for (int i = 0; i < 60; i++)
+                context.SetProperty("p" + i, "v");
+            context.ClearProperties();
+
+            Assert.Equal(0, context.PropertyCount);
+            Assert.Empty(context.PropertyNames);
         }
 
         [Fact]

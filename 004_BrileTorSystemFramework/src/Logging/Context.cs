@@ -331,9 +331,9 @@ namespace BrileTor.SystemFramework.Logging
             public override void ClearProperties()
             {
                 m_properties.Clear();
-                // Only the first m_propertyCount slots are cleared, matching the range
-                // PropertyNames reads after a rebuild.
-                Array.Clear(m_propertyNames, 0, m_propertyCount);
+                // The whole cache is cleared: names set since the last rebuild are counted but
+                // not yet in it, so the count can exceed its length.
+                Array.Clear(m_propertyNames, 0, m_propertyNames.Length);
                 m_propertyCount = 0;
                 m_arePropertyNamesChanged = false;
             }

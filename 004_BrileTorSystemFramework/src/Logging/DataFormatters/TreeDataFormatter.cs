@@ -665,10 +665,11 @@ namespace BrileTor.SystemFramework.Logging.DataFormatters
                         {
                             if (arr.Length > 0)
                             {
-                                // In the unsorted path a single element is passed as a terminator
-                                // but node.IsAtEnd stays false. This differs from the sorted path.
+                                // As in the sorted path, a single element is the last one, so
+                                // the level is marked at its end before it is formatted.
                                 if (arr.Length == 1)
                                 {
+                                    node.IsAtEnd = true;
                                     Format(arr.GetValue(0), sb, stack, true, false);
                                 }
                                 else
@@ -1179,9 +1180,8 @@ namespace BrileTor.SystemFramework.Logging.DataFormatters
                     }
                     else
                     {
-                        // Formatter output here is quoted but not escaped, unlike in Format, so an
-                        // embedded quote or newline passes through unchanged.
-                        s = QUOTE_CHAR + formatter.Format(data) + QUOTE_CHAR;
+                        // Formatter output is quoted and escaped, as in Format.
+                        s = QUOTE_CHAR + EscapeString(formatter.Format(data)) + QUOTE_CHAR;
                     }
                     sb.Append(s);
                     return s.Length;

@@ -374,11 +374,14 @@ namespace BrileTor.SystemFramework.Logging.Filters {
 		/// code with the set of codes held by the filter.</para>
 		/// </remarks>
 		protected override bool Matches(Event _event) {
-			// Matches reads the fields without taking the lock. The single-code path compares with
-			// ==, which for strings compares values, and null equals null.
-			if (isSingleCode) return singleCode == _event.Code;
-			else if (_event.Code == null) return codesMap.ContainsKey(NULL);
-			else return codesMap.ContainsKey(_event.Code);
+			// Matches takes the lock, so the flag and the single code are read as AddCode left
+			// them. The single-code path compares with ==, which for strings compares values, and
+			// null equals null.
+			lock (monitor) {
+				if (isSingleCode) return singleCode == _event.Code;
+				else if (_event.Code == null) return codesMap.ContainsKey(NULL);
+				else return codesMap.ContainsKey(_event.Code);
+			}
 		} 
 	}
 }

@@ -79,10 +79,9 @@ namespace BrileTor.SystemFramework.Logging.Filters {
 				// This locks on the instance, not on a private monitor, and Matches reads regex
 				// without any lock.
 				lock(this) {
-					// The new Regex is created without options, so Compiled or options given to
-					// the constructor are dropped. An invalid pattern throws before either field
-					// changes.
-					regex = new Regex(value);
+					// The new Regex keeps the options of the current one. An invalid pattern
+					// throws before either field changes.
+					regex = new Regex(value, regex.Options);
 					regularExpression = value;
 				}
 			}

@@ -371,13 +371,15 @@ namespace BrileTor.SystemFramework.Logging.Filters {
         	if (context == null) return false;
         	
             // Names are compared case-sensitively by ordinal value, in both the single-name path
-            // and the Hashtable lookup.
-            if (isSingleName)
-                return string.Equals(singleName, context.SystemName);
-            else if (context.SystemName == null)
-                return namesMap.ContainsKey(NULL);
-            else
-                return namesMap.ContainsKey(context.SystemName);
+            // and the Hashtable lookup, under the lock that AddSystemName takes.
+            lock (monitor) {
+                if (isSingleName)
+                    return string.Equals(singleName, context.SystemName);
+                else if (context.SystemName == null)
+                    return namesMap.ContainsKey(NULL);
+                else
+                    return namesMap.ContainsKey(context.SystemName);
+            }
         } 
     }
 }

@@ -336,9 +336,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                 try {
                     streamWriter.Close();
                 } catch {}
+                // A closed writer is dropped, so the next Open or write opens a new one.
+                streamWriter = null;
             }
 
-            // This clears the static cache shared by all instances.
+            // This clears the static cache shared by all instances; the table is synchronized.
             validDirectories.Clear();
         }
 
@@ -412,10 +414,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
 				string dirString = dir.FullName;
 				if (!validDirectories.ContainsKey(dirString)) {
 					dir.Create();
-					// validDirectories is static and shared by every FileLogger instance. It is
-					// also cleared when any instance releases its resources, so the cache holds
-					// only until the next release.
-					validDirectories.Add(dirString, dirString);
+					// validDirectories is static and shared by every FileLogger instance, so it is
+					// synchronized, and a directory another thread just added is set again, not
+					// added twice. It is also cleared when any instance releases its resources, so
+					// the cache holds only until the next release.
+					validDirectories[dirString] = dirString;
 				}
 			}
 		}
@@ -428,8 +431,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
             if (isFilePathStatic) {
                 if (isFileClosingEnabled) {
                     StreamWriter fileStream =  new StreamWriter(filePath, true, m_encoding, 256);
-                    fileStream.Write(m_eventFormatter.Format(_event));
-                    fileStream.Close();
+                    try {
+                        fileStream.Write(m_eventFormatter.Format(_event));
+                    } finally {
+                        fileStream.Close();
+                    }
                     if (isArchivingEnabled)
                         ArchiveFile(filePath);
                 }
@@ -475,8 +481,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                     if (isDirectoryPathNonStatic)
                         ValidateDirectory(fullPath);
                     StreamWriter fileStream = new StreamWriter(fullPath, true, m_encoding, 256);
-                    fileStream.Write(m_eventFormatter.Format(_event));
-                    fileStream.Close();
+                    try {
+                        fileStream.Write(m_eventFormatter.Format(_event));
+                    } finally {
+                        fileStream.Close();
+                    }
                     return;
                 }
 
@@ -486,8 +495,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
 
                 if (isFileClosingEnabled) {
                     StreamWriter fileStream = new StreamWriter(fileString, true, m_encoding, 256);
-                    fileStream.Write(m_eventFormatter.Format(_event));
-                    fileStream.Close();
+                    try {
+                        fileStream.Write(m_eventFormatter.Format(_event));
+                    } finally {
+                        fileStream.Close();
+                    }
                     if (isArchivingEnabled)
                         ArchiveFile(fileString);
                 } else {
@@ -516,8 +528,11 @@ namespace BrileTor.SystemFramework.Logging.Loggers
             if (isDirectoryPathNonStatic)
                 ValidateDirectory(fullPath);
             StreamWriter fileStream = new StreamWriter(fullPath, true, m_encoding, 256);
-            fileStream.Write(m_eventFormatter.Format(_event));
-            fileStream.Close();
+            try {
+                fileStream.Write(m_eventFormatter.Format(_event));
+            } finally {
+                fileStream.Close();
+            }
         }
 
         protected override void Write(Event[] events, int length) {
@@ -529,10 +544,12 @@ namespace BrileTor.SystemFramework.Logging.Loggers
                 // and then runs the archive check.
                 StreamWriter staticStream = new StreamWriter(filePath, true, m_encoding, 8192);
 
-                for (int i = 0; i < length; ++i)
-                    staticStream.Write(m_eventFormatter.Format(events[i]));
-
-                staticStream.Close();
+                try {
+                    for (int i = 0; i < length; ++i)
+                        staticStream.Write(m_eventFormatter.Format(events[i]));
+                } finally {
+                    staticStream.Close();
+                }
                 if (isArchivingEnabled)
                     ArchiveFile(filePath);
                 return;
@@ -682,7 +699,7 @@ namespace BrileTor.SystemFramework.Logging.Loggers
 			millisecondStrings = BrileTor.SystemFramework.Logging.Common.Constants.MillisecondStrings;
 			yearStrings = BrileTor.SystemFramework.Logging.Common.Constants.YearStrings;
 			// This is the shared directory cache. A capacity of 100 is only the initial size.
-			FileLogger.validDirectories = new System.Collections.Hashtable(100);
+			FileLogger.validDirectories = System.Collections.Hashtable.Synchronized(new System.Collections.Hashtable(100));
 		}
 
 		#endregion

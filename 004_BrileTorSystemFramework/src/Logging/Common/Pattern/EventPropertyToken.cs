@@ -417,8 +417,9 @@ namespace BrileTor.SystemFramework.Logging.Common.Pattern {
 					break;
 				case EventPropertyType.Year:
 					// As in the string overload, these fields append straight to sb and bypass
-					// width, alignment and case.
-					sb.Append(yearStrings[_event.Timestamp.Year]);
+					// width, alignment and case, and a year past the table is written as a number.
+					year = _event.Timestamp.Year;
+					sb.Append(year<yearStrings.Length?yearStrings[year]:year.ToString());
 					return;
 				case EventPropertyType.Month:
 					sb.Append(dateStrings[_event.Timestamp.Month]);
@@ -439,7 +440,8 @@ namespace BrileTor.SystemFramework.Logging.Common.Pattern {
 					sb.Append(millisecondStrings[_event.Timestamp.Millisecond]);
 					return;
 				case EventPropertyType.Date:
-					sb.Append(yearStrings[_event.Timestamp.Year]).Append(HYPHEN_CHAR);
+					year = _event.Timestamp.Year;
+					sb.Append(year<yearStrings.Length?yearStrings[year]:year.ToString()).Append(HYPHEN_CHAR);
 					sb.Append(dateStrings[_event.Timestamp.Month]).Append(HYPHEN_CHAR);
 					sb.Append(dateStrings[_event.Timestamp.Day]);
 					return;
@@ -451,7 +453,8 @@ namespace BrileTor.SystemFramework.Logging.Common.Pattern {
 					return;
 				case EventPropertyType.Timestamp:
 					// Append the date part.
-					sb.Append(yearStrings[_event.Timestamp.Year]).Append(HYPHEN_CHAR);
+					year = _event.Timestamp.Year;
+					sb.Append(year<yearStrings.Length?yearStrings[year]:year.ToString()).Append(HYPHEN_CHAR);
 					sb.Append(dateStrings[_event.Timestamp.Month]).Append(HYPHEN_CHAR);
 					sb.Append(dateStrings[_event.Timestamp.Day]).Append(SPACE_CHAR);
 

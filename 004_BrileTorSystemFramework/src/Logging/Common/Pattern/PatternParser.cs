@@ -220,7 +220,8 @@ namespace BrileTor.SystemFramework.Logging.Common.Pattern {
 			}
 			// Replacing newlines first means every later index refers to the widened text, not the
 			// text the caller passed.
-			text = text.Replace(NEW_LINE_CHAR, NEW_LINE);
+			// Line breaks that are already CR LF are first made LF, so they are not widened twice.
+			text = text.Replace(NEW_LINE, NEW_LINE_CHAR).Replace(NEW_LINE_CHAR, NEW_LINE);
 			int length = text.Length;
 			if (length == 0) {
 				return new Token[] {EMPTY_TEXT_TOKEN};
