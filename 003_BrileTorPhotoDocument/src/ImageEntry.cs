@@ -88,13 +88,16 @@ namespace BrileTor.PhotoDocument
                         if (i == THUMBNAIL_DATA)
                         {
                             Byte[] bits = (Byte[])item.Value;
-                            // The bytes are copied into their own stream so the thumbnail does not
-                            // depend on the property buffer. If the bytes do not decode, the catch
-                            // skips this property, and the thumbnail is then made from the image
-                            // below.
+                            // The bytes are copied into their own stream, read from its start, and
+                            // the decoded image is copied, so the thumbnail depends neither on the
+                            // property buffer nor on the stream. If the bytes do not decode, the
+                            // catch skips this property, and the thumbnail is then made from the
+                            // image below.
                             MemoryStream outStream = new MemoryStream(bits.Length);
                             outStream.Write(bits, 0, bits.Length);
-                            _tag.Thumbnail = (Bitmap)Image.FromStream(outStream);
+                            outStream.Position = 0;
+                            using (Image embedded = Image.FromStream(outStream))
+                                _tag.Thumbnail = new Bitmap(embedded);
                             outStream.Close();
                         }
 
@@ -252,7 +255,9 @@ namespace BrileTor.PhotoDocument
                             Byte[] bits = (Byte[])item.Value;
                             MemoryStream outStream = new MemoryStream(bits.Length);
                             outStream.Write(bits, 0, bits.Length);
-                            _tag.Thumbnail = (Bitmap)Image.FromStream(outStream);
+                            outStream.Position = 0;
+                            using (Image embedded = Image.FromStream(outStream))
+                                _tag.Thumbnail = new Bitmap(embedded);
                             outStream.Close();
                         }
 
@@ -611,7 +616,7 @@ namespace BrileTor.PhotoDocument
                 return _tag.Edited;
             }
 
-            set { _tag.Edited = true; }
+            set { _tag.Edited = value; }
         }
 
 		[XmlAttribute]
@@ -856,6 +861,9 @@ namespace BrileTor.PhotoDocument
                     }
                     //////////////////////////////
 
+                    // A photo made before is released as it is replaced.
+                    if (m_photo != null)
+                        m_photo.Dispose();
                     m_photo = newBitmap;
                     m_photoCreated = true;
                 }
@@ -1017,9 +1025,9 @@ namespace BrileTor.PhotoDocument
 		}
 
 		/// <summary>
-		/// A shallow copy: the EXIF list, the tag, the photo and the large preview are shared with
-		/// this entry. Only the thumbnail bitmap is cloned. Any failure, including a null Preview,
-		/// returns null.
+		/// A shallow copy: the EXIF list, the photo and the large preview are shared with this
+		/// entry. The tag is copied and the thumbnail bitmap cloned into the copy. Any failure,
+		/// including a null Preview, returns null.
 		/// </summary>
 		public object Clone()
 		{
@@ -1028,8 +1036,8 @@ namespace BrileTor.PhotoDocument
                 ImageEntry newEntry = new ImageEntry();
                  newEntry = (ImageEntry)this.MemberwiseClone();
                  
-                // With the shared tag, this also replaces the thumbnail seen by the original
-                // entry.
+                // The copy gets its own tag, so its thumbnail leaves the original's in place.
+                newEntry._tag = (PhotoEntry)_tag.Clone();
                 newEntry.Preview = (Bitmap)Preview.Clone();
                 newEntry.PhotoCreated = false;
 

@@ -44,5 +44,14 @@ namespace BrileTor.ApplicationFramework.Documents
 		public float FileSize { get; set; }
 
 		public Bitmap Thumbnail { get; set; }
+
+		/// <summary>
+		/// A shallow copy of the record, of its own type: it shares the thumbnail and any list it
+		/// holds.
+		/// </summary>
+		public MediaTag Clone()
+		{
+			return (MediaTag) MemberwiseClone();
+		}
 	}
 }
