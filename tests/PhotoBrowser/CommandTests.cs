@@ -115,6 +115,17 @@ namespace BrileTor.Tests.PhotoBrowser
         public void RenameChangesTheSelectedFileKeepingItsExtension()
         {
             preview.SelectImage(1);
+            Form refused = null;
+            BrowserWindow.Answer<ChangeFileNameForm>(() => Click("menuItemBrowserRename"), form =>
+            {
+                BrowserWindow.Get<TextBox>(form, "textBoxNewFilename").Text = "a";
+                refused = BrowserWindow.Answer<Form>(() => BrowserWindow.Get<Button>(form, "xpButtonOk").PerformClick(),
+                    box => box.Controls.OfType<Button>().First().PerformClick(), box => box != form && box.Text == form.Text);
+            });
+            Assert.Equal("Change Filename", refused.Text);
+            Assert.Equal(3, Directory.GetFiles(dir).Length);
+            Assert.Equal("b.jpg", preview.Album.Images[1].Name);
+
             BrowserWindow.Answer<ChangeFileNameForm>(() => Click("menuItemBrowserRename"), form =>
             {
                 BrowserWindow.Get<TextBox>(form, "textBoxNewFilename").Text = "beach";
@@ -159,6 +170,7 @@ namespace BrileTor.Tests.PhotoBrowser
             Click("menuItemViewMaximum");
             window.Get<Button>("xpButtonDelete").PerformClick();
             Assert.Empty(preview.Album.Images);
+            window.Get<Button>("xpButtonDelete").PerformClick();
             Assert.Equal(3, Directory.GetFiles(dir).Length);
         }
 

@@ -258,9 +258,17 @@ namespace BrileTor.PhotoDialog
 
 		private void xpButtonOk_Click(object sender, System.EventArgs e)
 		{
-			// The tag is updated only after Move returns, so a failed move leaves the entry on the
-			// existing name.
-			File.Move( entry.Tag.FileName, _fileName );
+			// The tag is updated only after Move returns, so a failed move, such as to a name
+			// already taken, is shown to the user and leaves the entry on the existing name.
+			try
+			{
+				File.Move( entry.Tag.FileName, _fileName );
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 			entry.Tag.FileName = _fileName;
 			entry.Tag.Name = Path.GetFileName( _fileName );
 		}

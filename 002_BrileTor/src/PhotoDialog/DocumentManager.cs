@@ -43,8 +43,8 @@ namespace BrileTor.PhotoDialog
 			fileLogger.Level = Level.Exception;
 			fileLogger.Open();
 
-			// Returns before the library has finished loading. Nothing here waits for it to
-			// complete.
+			// Returns before the library has finished loading. The analysis of a photo waits for
+			// it to complete.
 			InitializePhotoProperties();
 
 			_resultOptions = new ResultOptions();
@@ -123,8 +123,8 @@ namespace BrileTor.PhotoDialog
 						// Do the search
 						for (int j=0; j<photoAlbumSrc.Images.Count; j++)
 						{
-							callback.SetText( string.Format("Matching photo file: {0} of {1}", (i+1)*(j+1), outer.Count ));
-							callback.StepTo((i+1)*(j+1));
+							callback.SetText( string.Format("Matching photo file: {0} of {1}", i*count+j+1, outer.Count*count ));
+							callback.StepTo(i*count+j+1);
 							if (callback.IsAborting)
 								return;
 							ImageEntry innerEntry = photoAlbumSrc.Images[j];
@@ -153,7 +153,7 @@ namespace BrileTor.PhotoDialog
 					}
 
 					// Search this file
-					callback.SetText( string.Format("Matching photo file: {0} of {1}", (i+1)*count, outer.Count));
+					callback.SetText( string.Format("Matching photo file: {0} of {1}", (i+1)*count, outer.Count*count));
 					callback.StepTo((i+1)*count);
 					if ( callback.IsAborting )
 						break;
@@ -319,7 +319,7 @@ namespace BrileTor.PhotoDialog
 			InitializePhotoPropertiesDelegate init = new InitializePhotoPropertiesDelegate(_photoProps.Initialize);
 			AsyncCallback callback = new AsyncCallback(InitializePhotoPropertiesCompleted);
 			// The delegate is passed as state so the completion callback can call EndInvoke on it.
-			init.BeginInvoke(xmlFileName, callback, init);
+			_initializeCall = init.BeginInvoke(xmlFileName, callback, init);
 		}
 
 		/// <summary>
@@ -372,6 +372,8 @@ namespace BrileTor.PhotoDialog
 				buffer = (byte[])docBuffer.GetBuffer();
 				docBuffer = new MemoryStream( buffer );
 			}
+			// A stream left open is read again from its start.
+			docBuffer.Position = 0;
 
 			// At this point, we have the JSG property library
 			// Using an XML DOM, create a new document from the memory stream
@@ -409,21 +411,20 @@ namespace BrileTor.PhotoDialog
 						switch (nodeCurrent.ChildNodes[j].Name)
 						{
 							case "name":
-								// InnerXml keeps child markup and escapes as written, for example
-								// &amp; stays &amp;.
-								name = nodeCurrent.ChildNodes[j].InnerXml;
+								// InnerText gives the text as shown, for example &amp; becomes &.
+								name = nodeCurrent.ChildNodes[j].InnerText;
 								break;
 
 							case "description":
-								desc = nodeCurrent.ChildNodes[j].InnerXml;
+								desc = nodeCurrent.ChildNodes[j].InnerText;
 								break;
 
 							case "value":
-								val = nodeCurrent.ChildNodes[j].InnerXml;
+								val = nodeCurrent.ChildNodes[j].InnerText;
 								break;
 
 							case "prettyPrintValue":
-								prettyPrintVal = nodeCurrent.ChildNodes[j].InnerXml;
+								prettyPrintVal = nodeCurrent.ChildNodes[j].InnerText;
 								break;
 																
 							default:
@@ -476,7 +477,8 @@ namespace BrileTor.PhotoDialog
 			try
 			{
 				// Only InvalidOperationException is handled here. Other exceptions reach the catch
-				// in GenerateProperty.
+				// in GenerateProperty. The library is used only once its loading has completed.
+				_initializeCall.AsyncWaitHandle.WaitOne();
 				_photoProps.Analyze(fileName);
 				bSuccess = true;
 			}
@@ -526,6 +528,9 @@ namespace BrileTor.PhotoDialog
 
 		// Define the PhotoProperties object
 		PhotoProperties				_photoProps;
+
+		// The library's loading, started in the constructor
+		IAsyncResult				_initializeCall;
 
 		// The photoProps lib can give us an array list based on the template
 		// we've supplied, but we'd like to get a list of all nodes and we

@@ -1224,8 +1224,10 @@ namespace BrileTor.PhotoDialog
                 if(_docManager == null) _docManager = new DocumentManager(this);
                 _docManager.GenerateThumnails();
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				fileLogger.Log(Level.Debug, "PhotoAlbumWindow:GenerateThumnails - " + ex.ToString());
+				fileLogger.Log(Level.Exception, "PhotoAlbumWindow:GenerateThumnails - Error");
 			}
 		}
 		
@@ -1253,8 +1255,12 @@ namespace BrileTor.PhotoDialog
 					m_DirBrowser.Start();
 				}
 			} 
-			catch(Exception)
+			catch(Exception ex)
 			{
+				fileLogger.Log(Level.Debug, "PhotoAlbumWindow:StartSearching - " + ex.ToString());
+				fileLogger.Log(Level.Exception, "PhotoAlbumWindow:StartSearching - Error");
+				// A search that cannot start ends as a failed one does.
+				Search_Failed(this, new System.Threading.ThreadExceptionEventArgs(ex));
 			}	
 		}
 
@@ -1836,8 +1842,9 @@ namespace BrileTor.PhotoDialog
 			if(photoPreview.FitToPage)
 			{
                 //
-                // Remove: only CurrentIndex
+                // Remove: only CurrentIndex, when a photo is shown there
                 //
+                if(photoPreview.CurrentIndex >= photoDoc.Images.Count) return;
                 ImageEntry ie = photoDoc.Images[photoPreview.CurrentIndex];
                 photoDoc.Images.Remove(ie);
 				photoPreview.Invalidate();
@@ -1944,7 +1951,7 @@ namespace BrileTor.PhotoDialog
             {
                 // A "/u=code" argument launches msiexec with that product code and exits without
                 // opening the browser. Quotes are stripped so the argument stays one quoted token.
-                if(key.Split('=')[0].ToLower() == "/u")
+                if(key.Split('=')[0].ToLower() == "/u" && key.IndexOf('=') > 0)
                 {
                     String productCode;
 
@@ -1975,6 +1982,7 @@ namespace BrileTor.PhotoDialog
             BrileTor.ApplicationFramework.DialogBoxes.AboutForm          dlg;
             dlg = new BrileTor.ApplicationFramework.DialogBoxes.AboutForm();
 		    dlg.ShowDialog();
+		    dlg.Dispose();
         }
 
 		private void menuItemSetaswallpaper_Click(object sender, System.EventArgs e)
@@ -1990,6 +1998,7 @@ namespace BrileTor.PhotoDialog
 		private int SetWallPaper()
 		{
             int res = 0;
+            Bitmap bitmap = null;
             try
             {
                 // This returns null when nothing is selected, so the next line throws and the
@@ -2005,7 +2014,7 @@ namespace BrileTor.PhotoDialog
                 //
                 // Proper rotation to wallpaper
                 //
-                Bitmap bitmap = new Bitmap(fileName);
+                bitmap = new Bitmap(fileName);
                 if(entry.Rotation != 0)
                 {
                     // Rotation is stored as a negative, left-turning angle, so -270 (three left
@@ -2041,6 +2050,11 @@ namespace BrileTor.PhotoDialog
                 fileLogger.Log(Level.Debug, "PhotoAlbumWindow:SetWallPaper - " + ex.ToString());
                 fileLogger.Log(Level.Exception, "PhotoAlbumWindow:SetWallPaper - Error");
             }
+            finally
+            {
+                // The photo is released on the error path too, so its file is not held.
+                if(bitmap != null) bitmap.Dispose();
+            }
             return res;
 		}
 
@@ -2060,6 +2074,7 @@ namespace BrileTor.PhotoDialog
 				PhotoFullScreenForm dlg;
                 dlg = new PhotoFullScreenForm(entry.Photo, entry.Rotation);
 				dlg.ShowDialog();
+				dlg.Dispose();
                 // The full-size photo is released after the dialog closes, and PhotoCreated is
                 // cleared so the next full-screen request loads it again.
                 entry.Photo.Dispose();
