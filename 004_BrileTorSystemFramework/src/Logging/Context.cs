@@ -209,7 +209,7 @@ namespace BrileTor.SystemFramework.Logging
                             Array.Clear(m_propertyNames, 0, m_propertyNames.Length);
                         if(m_propertyCount != 0)
                         {
-                            IEnumerator enumerator = ((ICollection) m_properties.Keys).GetEnumerator();
+                            IEnumerator enumerator = m_properties.Keys.GetEnumerator();
                             // Fills the cache from the hashtable keys; the loop body is empty
                             // because the copy happens in the increment clause.
                             for(int i = 0; enumerator.MoveNext(); m_propertyNames[i ++] = (string) (enumerator.Current)) ;
@@ -246,7 +246,7 @@ namespace BrileTor.SystemFramework.Logging
                         Array.Clear(m_propertyNames, 0, m_propertyNames.Length);
                     if(m_propertyCount != 0)
                     {
-                        IEnumerator enumerator = ((ICollection) m_properties.Keys).GetEnumerator();
+                        IEnumerator enumerator = m_properties.Keys.GetEnumerator();
                         for(int i = 0; enumerator.MoveNext(); m_propertyNames[i ++] = (string) (enumerator.Current)) ;
                         Array.Sort(m_propertyNames, 0, m_propertyCount);
                     }
@@ -272,7 +272,7 @@ namespace BrileTor.SystemFramework.Logging
 
                     if(m_propertyCount != 0)
                     {
-                        IEnumerator enumerator = ((ICollection) m_properties.Keys).GetEnumerator();
+                        IEnumerator enumerator = m_properties.Keys.GetEnumerator();
                         for(int i = 0; enumerator.MoveNext(); m_propertyNames[i ++] = (string) (enumerator.Current)) ;
                         Array.Sort(m_propertyNames, 0, m_propertyCount);
                     }

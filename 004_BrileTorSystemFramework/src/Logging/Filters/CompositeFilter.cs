@@ -203,8 +203,7 @@ namespace BrileTor.SystemFramework.Logging.Filters {
         public CompositeFilter(Filter[] filters) {
             // A null array is treated as no children instead of throwing.
             if (filters == null) {
-                Filter[] temp = new Filter[0];
-                filters = temp;
+                filters = new Filter[0];
             }
 
             // Create an array list of the size of the number of filters being
