@@ -87,7 +87,7 @@ namespace BrileTor.PhotoDocument
 
                         if (i == THUMBNAIL_DATA)
                         {
-                            Byte[] bits = (Byte[])item.Value;
+                            Byte[] bits = item.Value;
                             // The bytes are copied into their own stream, read from its start, and
                             // the decoded image is copied, so the thumbnail depends neither on the
                             // property buffer nor on the stream. If the bytes do not decode, the
@@ -187,7 +187,7 @@ namespace BrileTor.PhotoDocument
                 _tag.FileName = file;
                 _tag.OriginalFileName = file;
                 _tag.FileSize = ((float)info.Length) / 1024;
-                _tag.ModifiedDate = (DateTime)_tag.FileDate;
+                _tag.ModifiedDate = _tag.FileDate;
 
                 newImage.Dispose();
             }
@@ -219,7 +219,7 @@ namespace BrileTor.PhotoDocument
                 _tag.FileName = file;
                 _tag.OriginalFileName = file;
                 _tag.FileSize = ((float)info.Length) / 1024;
-                _tag.ModifiedDate = (DateTime)_tag.FileDate;
+                _tag.ModifiedDate = _tag.FileDate;
 
                 newGrabber.Dispose();
             }
@@ -252,7 +252,7 @@ namespace BrileTor.PhotoDocument
 
                         if (i == THUMBNAIL_DATA)
                         {
-                            Byte[] bits = (Byte[])item.Value;
+                            Byte[] bits = item.Value;
                             MemoryStream outStream = new MemoryStream(bits.Length);
                             outStream.Write(bits, 0, bits.Length);
                             outStream.Position = 0;
@@ -338,7 +338,7 @@ namespace BrileTor.PhotoDocument
                 _tag.FileName = file;
                 _tag.OriginalFileName = file;
                 _tag.FileSize = ((float)info.Length) / 1024;
-                _tag.ModifiedDate = (DateTime)_tag.FileDate;
+                _tag.ModifiedDate = _tag.FileDate;
 
                 newImage.Dispose();
             }
@@ -368,7 +368,7 @@ namespace BrileTor.PhotoDocument
                 _tag.FileName = file;
                 _tag.OriginalFileName = file;
                 _tag.FileSize = ((float)info.Length) / 1024;
-                _tag.ModifiedDate = (DateTime)_tag.FileDate;
+                _tag.ModifiedDate = _tag.FileDate;
 
                 newGrabber.Dispose();
             }
@@ -992,8 +992,8 @@ namespace BrileTor.PhotoDocument
         {
             Size iSize = image.Size;
 
-            float widthRatio = ((float)width) / ((float)iSize.Width);
-            float heightRatio = ((float)height) / ((float)iSize.Height);
+            float widthRatio = ((float)width) / iSize.Width;
+            float heightRatio = ((float)height) / iSize.Height;
 
             float ratio = Math.Min(widthRatio, heightRatio);
 
@@ -1033,9 +1033,8 @@ namespace BrileTor.PhotoDocument
 		{
 			try
 			{
-                ImageEntry newEntry = new ImageEntry();
-                 newEntry = (ImageEntry)this.MemberwiseClone();
-                 
+                ImageEntry newEntry = (ImageEntry)this.MemberwiseClone();
+
                 // The copy gets its own tag, so its thumbnail leaves the original's in place.
                 newEntry._tag = (PhotoEntry)_tag.Clone();
                 newEntry.Preview = (Bitmap)Preview.Clone();
@@ -1205,9 +1204,7 @@ namespace BrileTor.PhotoDocument
         {
             get
             {
-                string resolutionString = this.parseResolution(KnownEXIFIDCodes.XResolution);
-
-                return (resolutionString);
+                return(this.parseResolution(KnownEXIFIDCodes.XResolution));
             }
 
         }
@@ -1216,9 +1213,7 @@ namespace BrileTor.PhotoDocument
         {
             get
             {
-                string resolutionString = this.parseResolution(KnownEXIFIDCodes.YResolution);
-
-                return (resolutionString);
+                return(this.parseResolution(KnownEXIFIDCodes.YResolution));
             }
 
         }
@@ -1235,7 +1230,7 @@ namespace BrileTor.PhotoDocument
         {
             get
             {
-                return(this.oringalEXIFDateTime(KnownEXIFIDCodes.DateTimeOriginal));
+                return(this.originalEXIFDateTime(KnownEXIFIDCodes.DateTimeOriginal));
             }
         }
 
@@ -1243,7 +1238,7 @@ namespace BrileTor.PhotoDocument
         {
             get
             {
-                return(this.oringalEXIFDateTime(KnownEXIFIDCodes.DateTime));
+                return(this.originalEXIFDateTime(KnownEXIFIDCodes.DateTime));
             }
         }
 
@@ -1260,7 +1255,7 @@ namespace BrileTor.PhotoDocument
         /// Returns DateTime.MinValue when the tag is absent or its date does not parse. The
         /// constructors rely on that value to detect a missing date.
         /// </summary>
-        private DateTime oringalEXIFDateTime(KnownEXIFIDCodes dateItem)
+        private DateTime originalEXIFDateTime(KnownEXIFIDCodes dateItem)
         {
             DateTime resultDate = DateTime.MinValue;
 
@@ -1427,32 +1422,32 @@ namespace BrileTor.PhotoDocument
         /// </summary>
         public int CompareTo(object o)
         {
-            ImageEntry myobj = (ImageEntry)o;
+            ImageEntry other = (ImageEntry)o;
 
             int retVal=0;
             switch (_comparing)
             {
                 case SortedBy.Filename:
                     if (bAscending)
-                        retVal = String.Compare(this.Tag.Name, myobj.Tag.Name);
+                        retVal = String.Compare(this.Tag.Name, other.Tag.Name);
                     else
-                        retVal = String.Compare(myobj.Tag.Name, this.Tag.Name);
+                        retVal = String.Compare(other.Tag.Name, this.Tag.Name);
                     break;
                 case SortedBy.Filedate:
                     if (bAscending)
-                        retVal = DateTime.Compare(this.Tag.FileDate, myobj.Tag.FileDate);
+                        retVal = DateTime.Compare(this.Tag.FileDate, other.Tag.FileDate);
                     else
-                        retVal = DateTime.Compare(myobj.Tag.FileDate, this.Tag.FileDate);
+                        retVal = DateTime.Compare(other.Tag.FileDate, this.Tag.FileDate);
                     break;
                 case SortedBy.Filesize:
-                    if (this.Tag.FileSize > myobj.Tag.FileSize)
+                    if (this.Tag.FileSize > other.Tag.FileSize)
                     {
                         if (bAscending)
                             retVal = 1;
                         else
                             retVal = -1;
                     }
-                    else if (this.Tag.FileSize < myobj.Tag.FileSize)
+                    else if (this.Tag.FileSize < other.Tag.FileSize)
                     {
                         if (bAscending)
                             retVal = -1;
@@ -1463,14 +1458,14 @@ namespace BrileTor.PhotoDocument
                         retVal = 0;
                     break;
                 case SortedBy.Rating:
-                    if (this.Tag.Rating > myobj.Tag.Rating)
+                    if (this.Tag.Rating > other.Tag.Rating)
                     {
                         if (bAscending)
                             retVal = 1;
                         else
                             retVal = -1;
                     }
-                    else if (this.Tag.Rating < myobj.Tag.Rating)
+                    else if (this.Tag.Rating < other.Tag.Rating)
                     {
                         if (bAscending)
                             retVal = -1;
