@@ -180,18 +180,18 @@ namespace BrileTor.PhotoDialog
 		}
 
 
-		public void GenerateThumnails()
+		public void GenerateThumbnails()
 		{
 			try 
 			{
 				// startup a worker thread to do the job
-				ThreadPool.QueueUserWorkItem( new WaitCallback(GenerateThumnailWorker), _owner);
+				ThreadPool.QueueUserWorkItem( new WaitCallback(GenerateThumbnailWorker), _owner);
 			}
 			catch ( Exception exp)
 			{
 				// Record error
-				fileLogger.Log( Level.Debug, "DocumentManager:GenerateThumnails - " + exp.ToString() );
-				fileLogger.Log( Level.Exception, "DocumentManager:GenerateThumnails - Error" );
+				fileLogger.Log( Level.Debug, "DocumentManager:GenerateThumbnails - " + exp.ToString() );
+				fileLogger.Log( Level.Exception, "DocumentManager:GenerateThumbnails - Error" );
 			}
 		}
 
@@ -200,7 +200,7 @@ namespace BrileTor.PhotoDialog
 		/// Builds an ImageEntry for each name in ObjectList and appends it to the owner's album.
 		/// Files that fail are skipped, and only added files count toward Count and FileSize.
 		/// </summary>
-		private void GenerateThumnailWorker(Object status)
+		private void GenerateThumbnailWorker(Object status)
 		{
 			IProgressCallback callback = status as IProgressCallback;
 
@@ -273,7 +273,6 @@ namespace BrileTor.PhotoDialog
 					GenerateProperty(entry);
 				}
 
-				MediaTag mediaTag = entry.Tag;
 				// Replaced in both branches below.
 				DateTime newTime = DateTime.Now;
 
@@ -360,7 +359,7 @@ namespace BrileTor.PhotoDialog
 			// We need to get the properties from the JSG property library
 			MemoryStream docBuffer = new MemoryStream();
 			// Write the XML file to our memory stream
-			_photoProps.WriteXml((Stream)docBuffer, _resultOptions);
+			_photoProps.WriteXml(docBuffer, _resultOptions);
 			
 			// Get the buffer for later use
 			byte[] buffer;
@@ -369,7 +368,7 @@ namespace BrileTor.PhotoDialog
 			{
 				// If the memory stream is closed, we need to get its buffer
 				// and create a new one that we can pass to the XmlTextReader
-				buffer = (byte[])docBuffer.GetBuffer();
+				buffer = docBuffer.GetBuffer();
 				docBuffer = new MemoryStream( buffer );
 			}
 			// A stream left open is read again from its start.

@@ -157,6 +157,8 @@ namespace BrileTor.PhotoDialog
             fileLogger.IsBufferingEnabled = true;
             fileLogger.BufferSize = 1000;
             fileLogger.Level = Level.Exception;
+            // Only Exception level is written, so the Debug messages logged with each caught
+            // exception are filtered out at this level.
             fileLogger.Open();
 			//
 			// Help Setting
@@ -165,7 +167,8 @@ namespace BrileTor.PhotoDialog
 
 			if(photoPreview != null)
 			{
-				
+				// The album is attached before any search so the preview always has a document to
+				// draw and to sort.
 				photoDoc = new PhotoAlbumDocument();
 				photoPreview.Album = photoDoc;
 				photoPreview.UsePreview = false;
@@ -193,6 +196,7 @@ namespace BrileTor.PhotoDialog
 
 			menuItemBrowserSmallThumbnail.Checked	= true;
 			menuItemViewSmall.Checked		= true;
+			// The initial size matches the checked Small items, overriding the designer's 75.
 			photoPreview.PreviewSize		= ViewSmall;
 
             xpButtonLeft.Visible  = false;
@@ -1160,8 +1164,6 @@ namespace BrileTor.PhotoDialog
 			if(_propertyMode == PropertyMode.All || _propertyMode == PropertyMode.File)
 			{
 				item = listViewProperty.Items.Add("Date Created");				
-				// Only Exception level is written, so the Debug messages logged with each caught
-				// exception are filtered out at this level.
 				listViewProperty.Items[index++].SubItems.Add(Utils.ShortDateTime(entry.FileDate));
 
 				item = listViewProperty.Items.Add("Date Modified");
@@ -1173,8 +1175,6 @@ namespace BrileTor.PhotoDialog
 				item = listViewProperty.Items.Add("Width");
 				listViewProperty.Items[index++].SubItems.Add(entry.PhotoSize.Width.ToString());
 
-				// The album is attached before any search so the preview always has a document to
-				// draw and to sort.
 				item = listViewProperty.Items.Add("Height");
 				listViewProperty.Items[index++].SubItems.Add(entry.PhotoSize.Height.ToString());
 
@@ -1203,12 +1203,11 @@ namespace BrileTor.PhotoDialog
             //
             foreach(ImageEntry ie in photoDoc.Images) ie.Dispose();
             photoDoc.Images.Clear();
-            // The initial size matches the checked Small items, overriding the designer's 75.
             photoPreview.SelectedItems.Clear();
 			photoPreview.SelectedIndices.Clear();		
 		}
 
-		private void GenerateThumnails()
+		private void GenerateThumbnails()
 		{
 			try
 			{
@@ -1217,17 +1216,17 @@ namespace BrileTor.PhotoDialog
                 // references to removed entries.
                 ClearOldPhotos();
 				// The base progress form reads ObjectList and Document while generating, so both
-				// must be set before GenerateThumnails is called. The DocumentManager is created
+				// must be set before GenerateThumbnails is called. The DocumentManager is created
 				// once and reused on later searches.
 				base.ObjectList = fileNames;
                 base.Document = photoDoc;
                 if(_docManager == null) _docManager = new DocumentManager(this);
-                _docManager.GenerateThumnails();
+                _docManager.GenerateThumbnails();
 			}
 			catch(Exception ex)
 			{
-				fileLogger.Log(Level.Debug, "PhotoAlbumWindow:GenerateThumnails - " + ex.ToString());
-				fileLogger.Log(Level.Exception, "PhotoAlbumWindow:GenerateThumnails - Error");
+				fileLogger.Log(Level.Debug, "PhotoAlbumWindow:GenerateThumbnails - " + ex.ToString());
+				fileLogger.Log(Level.Exception, "PhotoAlbumWindow:GenerateThumbnails - Error");
 			}
 		}
 		
@@ -1271,7 +1270,7 @@ namespace BrileTor.PhotoDialog
 				// Finished, cancelled and failed searches all reset the controls and build
 				// thumbnails from whatever files were found so far.
 				ResetCtls();
-				GenerateThumnails();	
+				GenerateThumbnails();	
 			}
 			catch(System.Exception ex )
 			{
@@ -1285,7 +1284,7 @@ namespace BrileTor.PhotoDialog
 			try
 			{
 				ResetCtls();
-				GenerateThumnails();
+				GenerateThumbnails();
 			}
 			catch(System.Exception ex )
 			{
@@ -1299,7 +1298,7 @@ namespace BrileTor.PhotoDialog
 			try
 			{
 				ResetCtls();
-				GenerateThumnails();
+				GenerateThumbnails();
 			}
 			catch(System.Exception ex )
 			{
@@ -1367,7 +1366,7 @@ namespace BrileTor.PhotoDialog
 				}
 
 				//
-                // Cancel generating thumnails
+                // Cancel generating thumbnails
                 //
                 if(IsThreadRunning) AbortWork();
 			}
@@ -1386,12 +1385,12 @@ namespace BrileTor.PhotoDialog
             //
             // Right
             //
-			int with = (int) (panelRightTop.Width * 0.8);
+			int width = (int) (panelRightTop.Width * 0.8);
 			// The directory label and progress bar share 80% of the top panel width less 90
 			// pixels. With a 492-pixel panel that is 393-90 = 303. The Load and Cancel buttons are
 			// then placed 10 pixels to their right.
-			labelDirectory.Width	= with - 90;
-			progressBar.Width		= with - 90;
+			labelDirectory.Width	= width - 90;
+			progressBar.Width		= width - 90;
 			
 			labelSearch.Width		= progressBar.Width;
 			
@@ -1569,7 +1568,7 @@ namespace BrileTor.PhotoDialog
                mi == menuItemBrowserPhoto)
 			{
                 //
-                // Thumnails
+                // Thumbnails
                 //
 				ContextMenuViewHandler(sender,e);
 				return;
@@ -1852,7 +1851,7 @@ namespace BrileTor.PhotoDialog
 			else
             {
                 //
-                // Remove: Thumnails selected
+                // Remove: Thumbnails selected
                 //
 				if(photoPreview.SelectedItems.Count > 0)
                 {
@@ -2097,9 +2096,9 @@ namespace BrileTor.PhotoDialog
                 // selection is used.
                 if(photoDoc.PreviewSize == ViewLargest) 
                 {
-                    return (PhotoEntry)photoPreview.Album.Images[photoPreview.CurrentIndex].Tag;
+                    return photoPreview.Album.Images[photoPreview.CurrentIndex].Tag;
                 }
-                return (PhotoEntry)photoPreview.SelectedItems[index].Tag;
+                return photoPreview.SelectedItems[index].Tag;
             }
             catch(Exception)
             {
